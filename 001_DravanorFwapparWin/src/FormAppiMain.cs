@@ -19,6 +19,22 @@ namespace DravanorFwapparWin
 		private const int S_OK = 0;
 		private const int S_FALSE = 1;
 
+		/// <summary>
+		/// アプリ情報
+		/// </summary>
+		public struct AppEntry
+		{
+			public string strID;
+			public string strName;
+			public string strVer;
+			public string strIcon;
+			public string strAuth;
+			public string strDesc;
+			public string strReldate;
+			public bool bNew;
+			public bool bReserved;
+		}
+
 		public static UdpClient cli;
 		public static System.Collections.ArrayList arrip;
 

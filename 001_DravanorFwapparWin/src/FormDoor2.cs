@@ -364,7 +364,7 @@ namespace DravanorFwapparWin
         /// <summary>
         /// システム修復
         /// </summary>
-        private void SystemRepair()
+        internal void SystemRepair()
         {
             List<string> apList = new List<string>();
 

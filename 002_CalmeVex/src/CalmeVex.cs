@@ -1070,12 +1070,13 @@ namespace CalmeVex
         // 起動応答
         private void SendLaunchResult()
         {
+            UdpClient u = null;
             try
             {
                 bool noAck = true;
 
                 Byte[] sData = Encoding.UTF8.GetBytes("ACK READY CTRP");
-                UdpClient u = new UdpClient(selectorPort);
+                u = new UdpClient(selectorPort);
                 u.DontFragment = true;
                 u.Client.ReceiveTimeout = 5000;
 
@@ -1100,11 +1101,15 @@ namespace CalmeVex
                     }
                 }
 
-                u.Close();
             }
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+            }
+            // The ready acknowledge ends on a receive timeout; the port must be free for the next search.
+            if (u != null)
+            {
+                u.Close();
             }
         }
 

@@ -39,6 +39,15 @@ namespace CalmeVex
 
 	};
 
+    // 状態アイコンの種類
+    public enum IconType
+    {
+        SEARCH,
+        FOUND,
+        NOTFOUND,
+        PRESET
+    }
+
 #region listViewItem生成クラス
 
 class SelectorListViewItem : ListViewItem
@@ -53,6 +62,14 @@ class SelectorListViewItem : ListViewItem
 
     public partial class SelectorForm : Form
     {
+        // 画面の状態（表示するアイコンを決める）
+        public enum SelectorState
+        {
+            FIND = (int)IconType.SEARCH,
+            SELECT = (int)IconType.PRESET,
+            LASTSELECT = (int)IconType.PRESET
+        }
+
         private static TraceSource tracelog = new TraceSource("CalmeVexFW");
         public static int PORT_TCP_KEEPALIVE        = 50089;
         public static int PORT_TCP_LAUNCH_WS        = 50075;
@@ -146,6 +163,11 @@ class SelectorListViewItem : ListViewItem
 				break;
 			}
 		}
+
+        public void SetIcon(SelectorState state)
+        {
+            SetIcon((int)state);
+        }
 
         /**
          * 一覧画面のアイコンを設定
@@ -512,6 +534,7 @@ class SelectorListViewItem : ListViewItem
                     thrdKeepAlive = null;
                 }
 
+                m_bEndFlag = false;
                 thrdKeepAlive = new Thread(new ThreadStart(callback_KeepAilve));
                 thrdKeepAlive.Start();
 
