@@ -18,15 +18,17 @@ trap 'exit 1' INT TERM
 usb=$(mktemp -d)
 export ATOM_USB_STICKS="$usb/stick1:$usb/stick2"
 export MONO_IOMAP=all
-rm -rf tests/TestResults
+# xunit's console runner in this process (no app domain): the program's code that asks for the
+# entry assembly's folder finds one, as it does when the exe runs.
+runner=$(ls -d "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48)/xunit.console.exe
+results=$(mktemp)
 rc=0
-ip netns exec atom-pc stubs/usb/usb.sh xvfb-run -a dotnet test tests/Tests.csproj -c Release --no-build \
-    --logger "trx;LogFileName=results.trx" "$@" || rc=$?
-python3 - <<'PY'
-import glob, re
-for f in glob.glob('tests/TestResults/*.trx'):
-    m = re.search(r'<Counters [^>]*passed="(\d+)" failed="(\d+)"', open(f, encoding='utf-8').read())
-    if m:
-        print('%s passed, %s failed' % m.groups())
+ip netns exec atom-pc stubs/usb/usb.sh xvfb-run -a mono "$runner" tests/bin/Release/net48/Tests.dll \
+    -noappdomain -parallel none -xml "$results" "$@" || rc=$?
+python3 - "$results" <<'PY'
+import re, sys
+m = re.search(r'<assembly [^>]*passed="(\d+)" failed="(\d+)"', open(sys.argv[1], encoding='utf-8').read())
+if m:
+    print('%s passed, %s failed' % m.groups())
 PY
 exit $rc

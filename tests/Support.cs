@@ -109,9 +109,26 @@ namespace Tests
     {
         static readonly StringBuilder console = new StringBuilder();
 
+        /// <summary>Keeps what the code writes to the console, and still shows it.</summary>
+        sealed class Tee : StringWriter
+        {
+            readonly TextWriter shown;
+
+            public Tee(TextWriter shown) : base(console)
+            {
+                this.shown = shown;
+            }
+
+            public override void Write(char value)
+            {
+                lock (console) { base.Write(value); }
+                shown.Write(value);
+            }
+        }
+
         static Support()
         {
-            Console.SetOut(TextWriter.Synchronized(new StringWriter(console)));
+            Console.SetOut(TextWriter.Synchronized(new Tee(Console.Out)));
         }
 
         /// <summary>The checkout's root (where ATOMSetting.sln is).</summary>
@@ -119,7 +136,7 @@ namespace Tests
         {
             get
             {
-                string dir = AppDomain.CurrentDomain.BaseDirectory;
+                string dir = Path.GetDirectoryName(typeof(Support).Assembly.Location);
                 while (!File.Exists(Path.Combine(dir, "ATOMSetting.sln")))
                 {
                     dir = Path.GetDirectoryName(dir);
@@ -205,10 +222,10 @@ namespace Tests
             return Get<ListView>(form, "lvSelectTarget");
         }
 
-        /// <summary>The selector has finished searching (its search button is back on).</summary>
+        /// <summary>The selector has finished searching (its last button is back on, the text says so).</summary>
         public static bool Searched(CalmeVex.SelectorForm form)
         {
-            return Get<Button>(form, "btnSearch").Enabled;
+            return Get<Button>(form, "btnUsb").Enabled && Get<Label>(form, "label1").Text != "ATOM を探しています。";
         }
 
         /// <summary>Chooses the robot with this serial in the selector.</summary>

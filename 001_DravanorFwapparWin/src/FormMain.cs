@@ -209,6 +209,11 @@ namespace DravanorFwapparWin
             {
                 components.Dispose();
             }
+            // Mono はメニューを隠したままパネルを外すと次の選択先を探し続けるため、閉じる前にメニューを戻す
+            if (disposing && formDoor2 != null)
+            {
+                formDoor2.Visible = true;
+            }
             base.Dispose(disposing);
         }
 

@@ -114,6 +114,7 @@ namespace CalmeVex
             this.Controls.Add(this.btnOK);
             this.Controls.Add(this.btnCancel);
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
+            this.MinimumSize = new Size(360, 147);
             this.Name = "CheckAuthForm";
             this.ShowInTaskbar = false;
             this.StartPosition = FormStartPosition.CenterScreen;
