@@ -123,6 +123,10 @@ namespace Tests
             {
                 lock (console) { base.Write(value); }
                 shown.Write(value);
+                if (value == '\n')
+                {
+                    shown.Flush();
+                }
             }
         }
 

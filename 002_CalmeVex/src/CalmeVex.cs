@@ -1100,7 +1100,6 @@ namespace CalmeVex
                         noAck = false;
                     }
                 }
-
             }
             catch (Exception e)
             {

@@ -164,6 +164,10 @@ class SelectorListViewItem : ListViewItem
 			}
 		}
 
+        /**
+         * 画面の状態に合わせてアイコンを変更する
+         * @param state 画面の状態
+         */
         public void SetIcon(SelectorState state)
         {
             SetIcon((int)state);
