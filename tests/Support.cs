@@ -110,23 +110,35 @@ namespace Tests
         static readonly StringBuilder console = new StringBuilder();
 
         /// <summary>Keeps what the code writes to the console, and still shows it.</summary>
-        sealed class Tee : StringWriter
+        sealed class Tee : TextWriter
         {
             readonly TextWriter shown;
 
-            public Tee(TextWriter shown) : base(console)
+            public Tee(TextWriter shown)
             {
                 this.shown = shown;
             }
 
+            public override Encoding Encoding
+            {
+                get { return shown.Encoding; }
+            }
+
             public override void Write(char value)
             {
-                lock (console) { base.Write(value); }
+                Write(value.ToString());
+            }
+
+            public override void Write(char[] buffer, int index, int count)
+            {
+                Write(new string(buffer, index, count));
+            }
+
+            public override void Write(string value)
+            {
+                lock (console) { console.Append(value); }
                 shown.Write(value);
-                if (value == '\n')
-                {
-                    shown.Flush();
-                }
+                shown.Flush();
             }
         }
 
