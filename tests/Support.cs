@@ -55,6 +55,7 @@ namespace Tests
         readonly System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
         readonly Queue<Func<Form, Action>> steps;
         readonly HashSet<Form> boxes = new HashSet<Form>();
+        readonly Dictionary<Form, DateTime> seen = new Dictionary<Form, DateTime>();
         readonly List<string> messages = new List<string>();
         bool pending;
 
@@ -85,9 +86,18 @@ namespace Tests
                 messages.Add(Support.Get<string>(form, "msgbox_text"));
                 form.BeginInvoke(new Action(() => form.DialogResult = DialogResult.OK));
             }
-            // while a message box is open, the forms under it take no input
+            // while a message box is open, the forms under it take no input; a form is answered
+            // once it has been on screen a moment, as a person would
             foreach (Form form in open.Length > 0 ? new Form[0] : forms)
             {
+                if (!seen.ContainsKey(form))
+                {
+                    seen[form] = DateTime.Now;
+                }
+                if (DateTime.Now - seen[form] < TimeSpan.FromMilliseconds(300))
+                {
+                    continue;
+                }
                 Action act = steps.Count > 0 && !pending ? steps.Peek()(form) : null;
                 if (act != null)
                 {
