@@ -103,6 +103,7 @@ namespace Tests
                 {
                     steps.Dequeue();
                     pending = true;
+                    seen.Remove(form);
                     form.BeginInvoke(new Action(() => { pending = false; act(); }));
                 }
             }
