@@ -9,17 +9,22 @@ namespace DravanorFwapparWin
     /// </summary>
     public class FormNetworkManual : Form
     {
+        /// <summary>
+        /// 手で選べるセキュリティ方式（自動は含まない）
+        /// </summary>
+        internal static readonly object[] SECURITY_LABELS = new object[] {
+            CWifiManager.SECURITY_NONE,
+            CWifiManager.SECURITY_WEP64,
+            CWifiManager.SECURITY_WEP128,
+            CWifiManager.SECURITY_WPA_TKIP,
+            CWifiManager.SECURITY_WPA_AES,
+            CWifiManager.SECURITY_WPA2_TKIP,
+            CWifiManager.SECURITY_WPA2_AES };
+
         public FormNetworkManual()
         {
             InitializeComponent();
-            cmbSecurity.Items.AddRange(new object[] {
-                CWifiManager.SECURITY_NONE,
-                CWifiManager.SECURITY_WEP64,
-                CWifiManager.SECURITY_WEP128,
-                CWifiManager.SECURITY_WPA_TKIP,
-                CWifiManager.SECURITY_WPA_AES,
-                CWifiManager.SECURITY_WPA2_TKIP,
-                CWifiManager.SECURITY_WPA2_AES });
+            cmbSecurity.Items.AddRange(SECURITY_LABELS);
             cmbSecurity.SelectedIndex = 0;
         }
 

@@ -15,15 +15,8 @@ namespace DravanorFwapparWin
         public FormSystemRepair()
         {
             InitializeComponent();
-            cmbSecurity.Items.AddRange(new object[] {
-                CWifiManager.SECURITY_AUTO,
-                CWifiManager.SECURITY_NONE,
-                CWifiManager.SECURITY_WEP64,
-                CWifiManager.SECURITY_WEP128,
-                CWifiManager.SECURITY_WPA_TKIP,
-                CWifiManager.SECURITY_WPA_AES,
-                CWifiManager.SECURITY_WPA2_TKIP,
-                CWifiManager.SECURITY_WPA2_AES });
+            cmbSecurity.Items.Add(CWifiManager.SECURITY_AUTO);
+            cmbSecurity.Items.AddRange(FormNetworkManual.SECURITY_LABELS);
             cmbSecurity.SelectedIndex = 0;
         }
 
