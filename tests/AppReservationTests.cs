@@ -32,6 +32,14 @@ namespace Tests
             return form.WindowState == FormWindowState.Normal && List(form).Items.Count > 0;
         }
 
+        /// <summary>Shows the app reservation over the main window, as the panel's extTest does.</summary>
+        static void ShowUnder(FormMain main, FormAppiMain form)
+        {
+            Assert.NotEqual(IntPtr.Zero, main.Handle);
+            form.Owner = main;
+            form.ShowDialog();
+        }
+
         [Fact]
         public void P4_ReservesTheTickedApps()
         {
@@ -82,11 +90,22 @@ namespace Tests
             using (FormAppiMain form = new FormAppiMain(Robot.Ip))
             using (Dialogs dialogs = new Dialogs())
             {
-                Assert.NotEqual(IntPtr.Zero, main.Handle);
-                form.Owner = main;
-                form.ShowDialog();
+                ShowUnder(main, form);
                 Pump(() => dialogs.Messages.Count > 0);
                 Assert.StartsWith(message, dialogs.Messages[0]);
+            }
+        }
+
+        [Fact]
+        public void P4_UnreachableRobotClosesTheWaitForm()
+        {
+            using (FormMain main = new FormMain())
+            using (FormAppiMain form = new FormAppiMain(Robot.Ip))
+            using (Dialogs dialogs = new Dialogs())
+            {
+                ShowUnder(main, form);
+                Pump(() => dialogs.Messages.Any(m => m.StartsWith("データが取得できませんでした。"))
+                    && Get<FormCPLoadingDlg>(main, "m_formWait") == null, 15000);
             }
         }
 

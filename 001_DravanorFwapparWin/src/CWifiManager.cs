@@ -172,8 +172,9 @@ namespace DravanorFwapparWin
 
                 foreach (string rec in lstScanApList)
                 {
-                    // Empty names from nameless networks are never listed.
-                    if (String.IsNullOrEmpty(rec) == false)
+                    // Empty names from nameless networks are never listed, and a name seen
+                    // through several access points or interfaces is listed once.
+                    if (String.IsNullOrEmpty(rec) == false && m_lstApList.Contains(rec) == false)
                     {
                         // 接続中のネットワーク名はリストの先頭に追加
                         if (connectedSsid == rec)

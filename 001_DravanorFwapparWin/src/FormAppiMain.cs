@@ -731,7 +731,17 @@ namespace DravanorFwapparWin
 
 		private void backgroundWorker2_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
 		{
-			callbackmethod();
+			try
+			{
+				callbackmethod();
+			}
+			catch (Exception exp)
+			{
+				// The list port cannot be reached: reported as data that could not be fetched.
+				System.Console.Write(exp.Message);
+				bIsErrorData = true;
+				ShowStartupDialog();
+			}
 			// Ends the wait loop in backgroundWorker1_DoWork; its completion handler then closes
 			// the wait form.
 			backgroundWorker1.CancelAsync();

@@ -144,6 +144,11 @@ namespace DravanorFwapparWin
 
             // Proxy指示
             InternetSetOption(IntPtr.Zero, 38, proxyInfoPtr, Marshal.SizeOf(proxyInfo));
+
+            // InternetSetOption keeps its own copy, so the buffers are freed here.
+            Marshal.FreeCoTaskMem(proxyInfoPtr);
+            Marshal.FreeHGlobal(proxyInfo.proxy);
+            Marshal.FreeHGlobal(proxyInfo.proxyBypass);
         }
 
         #endregion
@@ -183,10 +188,14 @@ namespace DravanorFwapparWin
             }
 
             // Only messages of two or more characters replace the label. The default empty message
-            // keeps the current text.
+            // shows the default text.
             if (message.Length > 1)
             {
                 this.formCPLoading.SetLabel(message);
+            }
+            else
+            {
+                this.formCPLoading.ResetLabel();
             }
 
             this.formCPLoading.Show();
@@ -194,9 +203,6 @@ namespace DravanorFwapparWin
             // The 14-digit timestamp makes each URL differ so a cached page is not reused. Two
             // navigations within the same second still produce the same URL.
             wbexCP.Navigate(uri + "&date=" + DateTime.Now.ToString("yyyyMMddHHmmss"));
-            // Navigate returns before the page loads, so the label goes back to its default
-            // straight after the request is issued.
-            this.formCPLoading.ResetLabel();
         }
 
         #region JavaScript

@@ -172,6 +172,11 @@ namespace DravanorFwapparWin
 
             // Proxy指示
             InternetSetOption(IntPtr.Zero, 38, proxyInfoPtr, Marshal.SizeOf(proxyInfo));
+
+            // InternetSetOption keeps its own copy, so the buffers are freed here.
+            Marshal.FreeCoTaskMem(proxyInfoPtr);
+            Marshal.FreeHGlobal(proxyInfo.proxy);
+            Marshal.FreeHGlobal(proxyInfo.proxyBypass);
         }
 
         #endregion
