@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -106,15 +107,33 @@ namespace Tests
         [Fact]
         public void L2_CancellingTheCodeCancelsTheAuth()
         {
+            Stopwatch shown = null;
             using (Robot robot = new Robot("--ip", Robot.Ip))
             using (Dialogs dialogs = new Dialogs(
                 Choose("S0000001"),
                 On<CalmeVex.CheckAuthForm>(f => Click(f, "btnCancel")),
+                // tried again: the robot hears the keep-alive (every 10 s) while the code is asked
+                Choose("S0000001"),
+                On<CalmeVex.CheckAuthForm>(f => (shown = shown ?? Stopwatch.StartNew()).ElapsedMilliseconds > 15000 || robot.Log.Contains("REQ ALIVE"), f => Click(f, "btnCancel")),
                 CloseSelector()))
             {
                 Assert.Equal("", Select(new CalmeVex.CalmeVex(), dialogs));
                 Assert.Contains("REQ CANCELAUTH", robot.Log);
+                Assert.Contains("REQ ALIVE", robot.Log);
                 Assert.DoesNotContain("REQ LAUNCH CTRP", robot.Log);
+            }
+        }
+
+        [Fact]
+        public void L2_ReadyWaitOnABusyPortShowsTheTimeout()
+        {
+            CalmeVex.CalmeVex calmeVex = new CalmeVex.CalmeVex();
+            CalmeVex.SelectorForm form = Get<CalmeVex.SelectorForm>(calmeVex, "mainForm");
+            using (Process gadget = HoldUdpPort(50071))
+            {
+                calmeVex.AppWakeupReady(null, Robot.Ip);
+                Pump(() => Label(form) == calmeVex.notice_tout_01, 10000);
+                gadget.Kill();
             }
         }
 

@@ -144,7 +144,6 @@ namespace CalmeVex
                 mainForm.SetFromStyleDirectLaunch();
             }
 
-            SearchDravanor();
             mainForm.SetParent(this);
             mainForm.SetDescription(readyMsg, "", "", null);
             mainForm.SetIcon(SelectorForm.SelectorState.SELECT);
@@ -157,6 +156,9 @@ namespace CalmeVex
                 mainForm.SetListIcon(listIcon);
             }
             this.launcherCmd = appLauncherCmd;
+            // Started once the form is set up: a search that ends at once (its port busy) reports
+            // to the form's parent and keeps its notice.
+            SearchDravanor();
             mainForm.ShowDialog(appForm);
             selectDravanorIp = mainForm.GetSelectedDravanor();
             usedNetEP = mainForm.GetEndPoint();
@@ -177,8 +179,8 @@ namespace CalmeVex
             string selectDravanorIp = "";
 
             this.noLauncher = noLauncher;
+            bIsPreset = false;
 
-            SearchDravanor();
             mainForm.SetParent(this);
             mainForm.SetDescription("ATOM を探しています。", "", "", null);
             mainForm.SetIcon(SelectorForm.SelectorState.FIND);
@@ -191,6 +193,9 @@ namespace CalmeVex
                 mainForm.SetListIcon(listIcon);
             }
             this.launcherCmd = appLauncherCmd;
+            // Started once the form is set up: a search that ends at once (its port busy) reports
+            // to the form's parent and keeps its notice.
+            SearchDravanor();
             mainForm.ShowDialog(appForm);
             selectDravanorIp = mainForm.GetSelectedDravanor();
             usedNetEP = mainForm.GetEndPoint();
@@ -439,6 +444,11 @@ namespace CalmeVex
                         mainsocket.Close();
 
                         Debug.WriteLine("mainsocket.Close();：" + mydp.Address.ToString());
+
+                        // A socket binds only once: the next address gets a new send socket.
+                        mainsocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                        mainsocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, szBuf_TrueValue);
+                        mainsocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
                     }
                     catch (Exception e)
                     {
@@ -582,14 +592,18 @@ namespace CalmeVex
         }
 
         /// <summary>
-        /// Blocks until the search thread ends. The current receive can take up to broadcastTimeout
-        /// before the flag is seen. SearchDravanor must have run first, because dravanorSearch is null
-        /// until then.
+        /// Waits until the search thread ends. The current receive can take up to broadcastTimeout
+        /// before the flag is seen. Messages are pumped meanwhile, since the thread's last steps
+        /// update the form through Invoke. SearchDravanor must have run first, because
+        /// dravanorSearch is null until then.
         /// </summary>
         public void SearchCancel()
         {
             loopCancel = true;
-            dravanorSearch.Join();
+            while (dravanorSearch.Join(100) == false)
+            {
+                Application.DoEvents();
+            }
         }
 
         // 認証済みかのチェック(有無のみ。)
@@ -606,14 +620,16 @@ namespace CalmeVex
                 return 1;
             }
 
+            UdpClient u = null;
+            Socket mysocket = null;
             try
             {
-                UdpClient u = new UdpClient(selectorPort);
+                u = new UdpClient(selectorPort);
                 u.DontFragment = true;
                 // Each of the three tries can wait up to 60 s for a reply, so a silent robot can
                 // hold the caller for about three minutes.
                 u.Client.ReceiveTimeout = 60000;
-                Socket mysocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                mysocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                 mysocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
 
                 Byte[] sData = Encoding.UTF8.GetBytes(checkauthMsg);
@@ -678,6 +694,14 @@ namespace CalmeVex
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                if (mysocket != null)
+                {
+                    mysocket.Close();
+                }
+                if (u != null)
+                {
+                    u.Close();
+                }
                 mainForm.SetDescription(notice_tout_01, notice_tout_02, notice_tout_03, null);
                 mainForm.SetFromStyleDirectLaunchEndFailure();
             }
@@ -708,12 +732,14 @@ namespace CalmeVex
                 return 1;
             }
 
+            UdpClient u = null;
+            Socket mysocket = null;
             try
             {
-                UdpClient u = new UdpClient(selectorPort);
+                u = new UdpClient(selectorPort);
                 u.DontFragment = true;
                 u.Client.ReceiveTimeout = 60000;
-                Socket mysocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                mysocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                 mysocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
 
                 Byte[] sData = Encoding.UTF8.GetBytes(authMsg + authCode);
@@ -763,6 +789,14 @@ namespace CalmeVex
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                if (mysocket != null)
+                {
+                    mysocket.Close();
+                }
+                if (u != null)
+                {
+                    u.Close();
+                }
                 mainForm.SetDescription(notice_tout_01, notice_tout_02, notice_tout_03, null);
                 mainForm.SetFromStyleDirectLaunchEndFailure();
             }
@@ -791,12 +825,14 @@ namespace CalmeVex
                 return 1;
             }
 
+            UdpClient u = null;
+            Socket mysocket = null;
             try
             {
-                UdpClient u = new UdpClient(selectorPort);
+                u = new UdpClient(selectorPort);
                 u.DontFragment = true;
                 u.Client.ReceiveTimeout = 3000;
-                Socket mysocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                mysocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                 mysocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
 
                 Byte[] sData = Encoding.UTF8.GetBytes(cancelauthMsg);
@@ -835,6 +871,14 @@ namespace CalmeVex
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                if (mysocket != null)
+                {
+                    mysocket.Close();
+                }
+                if (u != null)
+                {
+                    u.Close();
+                }
                 mainForm.SetDescription(notice_tout_01, notice_tout_02, notice_tout_03, null);
                 mainForm.SetFromStyleDirectLaunchEndFailure();
             }
@@ -884,12 +928,14 @@ namespace CalmeVex
 
                 return retValue;
             }
+            UdpClient u = null;
+            Socket mysocket = null;
             try
             {
-                UdpClient u = new UdpClient(selectorPort);
+                u = new UdpClient(selectorPort);
                 u.DontFragment = true;
                 u.Client.ReceiveTimeout = 3000;
-                Socket mysocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                mysocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                 mysocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
 
                 Byte[] sData = Encoding.UTF8.GetBytes(launcherCmd);
@@ -997,6 +1043,14 @@ namespace CalmeVex
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                if (mysocket != null)
+                {
+                    mysocket.Close();
+                }
+                if (u != null)
+                {
+                    u.Close();
+                }
                 mainForm.SetDescription(notice_tout_01, notice_tout_02, notice_tout_03, null);
                 mainForm.SetFromStyleDirectLaunchEndFailure();
             }
@@ -1023,11 +1077,11 @@ namespace CalmeVex
         private void AppWakeupReceive()
         {
             bool bIsReady = false;
-            // Created outside the try, so a busy selectorPort throws to the thread itself instead
-            // of being reported as a timeout.
-            UdpClient u = new UdpClient(selectorPort);
+            // Created inside the try, so a busy selectorPort is reported as a timeout.
+            UdpClient u = null;
             try
             {
+                u = new UdpClient(selectorPort);
                 u.DontFragment = true;
                 u.Client.ReceiveTimeout = 60000;
 
@@ -1064,7 +1118,10 @@ namespace CalmeVex
                 mainForm.SetErrorStatus();
                 mainForm.SetFromStyleDirectLaunchEndFailure();
             }
-            u.Close();
+            if (u != null)
+            {
+                u.Close();
+            }
         }
 
         // 起動応答

@@ -757,6 +757,7 @@ class SelectorListViewItem : ListViewItem
                 } catch (Exception ex) {
                     Console.WriteLine(ex.Message);
                     Console.WriteLine("lv start failure.");
+                    tcpclilv.Close();
 
                     if (errcnt < TCP_CON_RETRY_MAX) {
                         Thread.Sleep(1000);
