@@ -144,6 +144,7 @@ namespace CalmeVex
                 mainForm.SetFromStyleDirectLaunch();
             }
 
+            SearchDravanor();
             mainForm.SetParent(this);
             mainForm.SetDescription(readyMsg, "", "", null);
             mainForm.SetIcon(SelectorForm.SelectorState.SELECT);
@@ -156,9 +157,6 @@ namespace CalmeVex
                 mainForm.SetListIcon(listIcon);
             }
             this.launcherCmd = appLauncherCmd;
-            // Started once the form is set up: a search that ends at once (its port busy) reports
-            // to the form's parent and keeps its notice.
-            SearchDravanor();
             mainForm.ShowDialog(appForm);
             selectDravanorIp = mainForm.GetSelectedDravanor();
             usedNetEP = mainForm.GetEndPoint();
@@ -181,6 +179,7 @@ namespace CalmeVex
             this.noLauncher = noLauncher;
             bIsPreset = false;
 
+            SearchDravanor();
             mainForm.SetParent(this);
             mainForm.SetDescription("ATOM を探しています。", "", "", null);
             mainForm.SetIcon(SelectorForm.SelectorState.FIND);
@@ -193,9 +192,6 @@ namespace CalmeVex
                 mainForm.SetListIcon(listIcon);
             }
             this.launcherCmd = appLauncherCmd;
-            // Started once the form is set up: a search that ends at once (its port busy) reports
-            // to the form's parent and keeps its notice.
-            SearchDravanor();
             mainForm.ShowDialog(appForm);
             selectDravanorIp = mainForm.GetSelectedDravanor();
             usedNetEP = mainForm.GetEndPoint();
@@ -494,6 +490,9 @@ namespace CalmeVex
         /// </summary>
         public void SearchDravanor()
         {
+            // The form's window is made first: the thread's reports then go through Invoke and
+            // wait for the dialog, also when a busy port ends the search at once.
+            IntPtr hWnd = mainForm.Handle;
             dravanorSearch = new Thread(new ThreadStart( SearchDravanorTask ));
             dravanorSearch.IsBackground = true;
             dravanorSearch.Start();
