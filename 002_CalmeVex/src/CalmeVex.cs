@@ -686,23 +686,21 @@ namespace CalmeVex
                         Console.WriteLine(e.Message);
                     }
                 }
-
-                mysocket.Close();
-                u.Close();
             }
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
-                if (mysocket != null)
-                {
-                    mysocket.Close();
-                }
-                if (u != null)
-                {
-                    u.Close();
-                }
                 mainForm.SetDescription(notice_tout_01, notice_tout_02, notice_tout_03, null);
                 mainForm.SetFromStyleDirectLaunchEndFailure();
+            }
+            // Closed whether the exchange ended or threw, so selectorPort is free for the next one.
+            if (mysocket != null)
+            {
+                mysocket.Close();
+            }
+            if (u != null)
+            {
+                u.Close();
             }
 
             // All three tries used up means no valid reply; the timeout notice is shown and -1 is
@@ -781,23 +779,21 @@ namespace CalmeVex
                         Console.WriteLine(e.Message);
                     }
                 }
-
-                mysocket.Close();
-                u.Close();
             }
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
-                if (mysocket != null)
-                {
-                    mysocket.Close();
-                }
-                if (u != null)
-                {
-                    u.Close();
-                }
                 mainForm.SetDescription(notice_tout_01, notice_tout_02, notice_tout_03, null);
                 mainForm.SetFromStyleDirectLaunchEndFailure();
+            }
+            // Closed whether the exchange ended or threw, so selectorPort is free for the next one.
+            if (mysocket != null)
+            {
+                mysocket.Close();
+            }
+            if (u != null)
+            {
+                u.Close();
             }
 
             if (iLoopCount == 3)
@@ -864,22 +860,21 @@ namespace CalmeVex
                         Console.WriteLine(e.Message);
                     }
                 }
-                u.Close();
-                mysocket.Close();
             }
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
-                if (mysocket != null)
-                {
-                    mysocket.Close();
-                }
-                if (u != null)
-                {
-                    u.Close();
-                }
                 mainForm.SetDescription(notice_tout_01, notice_tout_02, notice_tout_03, null);
                 mainForm.SetFromStyleDirectLaunchEndFailure();
+            }
+            // Closed whether the exchange ended or threw, so selectorPort is free for the next one.
+            if (mysocket != null)
+            {
+                mysocket.Close();
+            }
+            if (u != null)
+            {
+                u.Close();
             }
 
             if (iLoopCount == 3)
@@ -1035,23 +1030,21 @@ namespace CalmeVex
                     }
 
                 }
-
-                u.Close();
-                mysocket.Close();
             }
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
-                if (mysocket != null)
-                {
-                    mysocket.Close();
-                }
-                if (u != null)
-                {
-                    u.Close();
-                }
                 mainForm.SetDescription(notice_tout_01, notice_tout_02, notice_tout_03, null);
                 mainForm.SetFromStyleDirectLaunchEndFailure();
+            }
+            // Closed whether the exchange ended or threw, so selectorPort is free for the next one.
+            if (mysocket != null)
+            {
+                mysocket.Close();
+            }
+            if (u != null)
+            {
+                u.Close();
             }
 
             if (iLoopCount == 3)
