@@ -139,7 +139,7 @@ namespace DravanorFwapparWin
                         // The same ASCII decoding and NUL trimming are used here and for the
                         // dictionary keys, so names from GetApList can be looked up in
                         // GetSecurity.
-                        string ssid = EncordingAscii(wlanBssEntries[i].dot11Ssid.SSID);
+                        string ssid = EncodingAscii(wlanBssEntries[i].dot11Ssid.SSID);
                         // Trailing NULs are trimmed because the byte buffer can be longer than the
                         // name. A nameless network becomes an empty string and is dropped below.
                         lstScanApList.Add(ssid.TrimEnd(new char[] { '\0' }));
@@ -150,7 +150,7 @@ namespace DravanorFwapparWin
                     {
                         Wlan.WlanAvailableNetwork network = wlanAvailableNetwork;
 
-                        string ssid = EncordingAscii(network.dot11Ssid.SSID);
+                        string ssid = EncodingAscii(network.dot11Ssid.SSID);
                         // The indexer overwrites instead of throwing on a repeated SSID. The
                         // second pass, or a later interface, replaces any earlier entry with the
                         // same name.
@@ -162,7 +162,7 @@ namespace DravanorFwapparWin
                     {
                         Wlan.WlanAvailableNetwork network = wlanAvailableNetwork;
 
-                        string ssid = EncordingAscii(network.dot11Ssid.SSID);
+                        string ssid = EncodingAscii(network.dot11Ssid.SSID);
                         m_lstWlanInfoList[ssid.TrimEnd(new char[] { '\0' })] = network;
                     }
                 }
@@ -219,7 +219,7 @@ namespace DravanorFwapparWin
         /// </summary>
         /// <param name="byteBuf">byte[] 文字列(Byte列)</param>
         /// <returns>string 文字列</returns>
-        private static string EncordingAscii(byte[] byteBuf)
+        private static string EncodingAscii(byte[] byteBuf)
         {
             // Bytes above 0x7F decode to '?'. Two SSIDs that differ only in non-ASCII bytes
             // therefore get the same name and the same dictionary key.
@@ -242,10 +242,10 @@ namespace DravanorFwapparWin
             // セキュリティ情報を文字列に変換（認証方式・暗号化方式）
             if (m_lstWlanInfoList.ContainsKey(strSsid))
             {
-                Wlan.WlanAvailableNetwork stWalanInfo = m_lstWlanInfoList[strSsid];
+                Wlan.WlanAvailableNetwork stWlanInfo = m_lstWlanInfoList[strSsid];
 
-                ConvertStringAuthAlgorithm(stWalanInfo.dot11DefaultAuthAlgorithm, ref strEnc);
-                ConvertStringCipherAlgorithm(stWalanInfo.dot11DefaultCipherAlgorithm, ref strGrp);
+                ConvertStringAuthAlgorithm(stWlanInfo.dot11DefaultAuthAlgorithm, ref strEnc);
+                ConvertStringCipherAlgorithm(stWlanInfo.dot11DefaultCipherAlgorithm, ref strGrp);
             }
         }
 

@@ -166,7 +166,7 @@ namespace DravanorFwapparWin
 			this.WindowState = FormWindowState.Minimized;
 		}
 
-		private void Form1_Load(object sender, EventArgs e)
+		private void FormAppiMain_Load(object sender, EventArgs e)
 		{
 			cli = null;
 			arrip = new System.Collections.ArrayList();
@@ -190,7 +190,7 @@ namespace DravanorFwapparWin
 			}
 		}
 
-		private void Form1_Shown(object sender, EventArgs e)
+		private void FormAppiMain_Shown(object sender, EventArgs e)
 		{
 			// ソケット
 			try
@@ -211,7 +211,7 @@ namespace DravanorFwapparWin
 			this.timer1.Start();
 		}
 
-		public void callbackmethod()
+		public void RequestAppList()
 		{
 
 			byte[] data = new byte[1024];
@@ -451,8 +451,8 @@ namespace DravanorFwapparWin
 			{
 				bDataSend = true;
 			}
-			// Closes even when the send failed; bDataSend then stays false, so Form1_FormClosing
-			// tries the send once more.
+			// Closes even when the send failed; bDataSend then stays false, so
+			// FormAppiMain_FormClosing tries the send once more.
 			Close();
 		}
 
@@ -476,7 +476,7 @@ namespace DravanorFwapparWin
 				}
 			}
 
-			string testload = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" +
+			string sSendXml = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" +
 							  "<a31>" +
 							   "   <reserves>" +
 							   "       <reserve>" + resString + "</reserve>" +
@@ -488,7 +488,7 @@ namespace DravanorFwapparWin
 								   (bInstall ? "yes" : "no") +
 								   "</install>" +
 								   "</a31>";
-			System.Console.Write(testload);
+			System.Console.Write(sSendXml);
 
 			byte[] data = new byte[1024];
 			try
@@ -501,7 +501,7 @@ namespace DravanorFwapparWin
 				netStrm.Write(all_data, 0, all_data.Length);
 
 				// 送信データ
-				byte[] byteData = System.Text.Encoding.UTF8.GetBytes(testload);
+				byte[] byteData = System.Text.Encoding.UTF8.GetBytes(sSendXml);
 
 				int sendLen = 0;
 				int sendCount = 0;
@@ -547,7 +547,7 @@ namespace DravanorFwapparWin
 			wbexDesc.Navigate(_uri);
 		}
 
-		private void Form1_FormClosing(object sender, FormClosingEventArgs e)
+		private void FormAppiMain_FormClosing(object sender, FormClosingEventArgs e)
 		{
 			// Sends the current choice on any close unless it was already sent or the list could
 			// not be loaded.
@@ -616,7 +616,7 @@ namespace DravanorFwapparWin
 			this.btnInstall.Enabled = this.lvList.CheckedItems.Count != 0;
 		}
 
-		private void wbexMain_Navigated(object sender, WebBrowserNavigatedEventArgs e)
+		private void wbexDesc_Navigated(object sender, WebBrowserNavigatedEventArgs e)
 		{
 			// Removes back-history entries from the description browser after each navigation, up
 			// to 9 per call, so that pane cannot go back.
@@ -676,8 +676,8 @@ namespace DravanorFwapparWin
 
 		private void timer1_Tick(object sender, EventArgs e)
 		{
-			// Null when the keepalive connection in Form1_Shown failed, since the timer is started
-			// regardless.
+			// Null when the keepalive connection in FormAppiMain_Shown failed, since the timer is
+			// started regardless.
 			if (netStrmlv == null)
 			{
 				return;
@@ -733,7 +733,7 @@ namespace DravanorFwapparWin
 		{
 			try
 			{
-				callbackmethod();
+				RequestAppList();
 			}
 			catch (Exception exp)
 			{
@@ -805,7 +805,7 @@ namespace DravanorFwapparWin
 						{
 							MessageBox.Show(this, "データが取得できませんでした。" + Environment.NewLine + "ATOM Gardenへの登録が完了しているか" + Environment.NewLine + "PALROがインターネットに接続できるかを確認して" + Environment.NewLine + "もう一度実行してください。", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Hand);
 						}
-						// bIsErrorData is set on this path, so Form1_FormClosing sends nothing.
+						// bIsErrorData is set on this path, so FormAppiMain_FormClosing sends nothing.
 						Close();
 					}
 				}
@@ -837,7 +837,7 @@ namespace DravanorFwapparWin
 				Console.WriteLine(e.Message);
 			}
 		}
-		public delegate void ShowErrDialogDelegate(string testrErrMsgxt, string caption, MessageBoxButtons buttons, MessageBoxIcon icon);
+		public delegate void ShowErrDialogDelegate(string strErrMsg, string caption, MessageBoxButtons buttons, MessageBoxIcon icon);
 		private delegate void update_MainListCallback();
 		private delegate void ShowFormDelegate();
 		private delegate void ShowStartupDialogDelegate();
@@ -1026,9 +1026,9 @@ namespace DravanorFwapparWin
 			this.ShowInTaskbar = false;
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "ATOM Setting";
-			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form1_FormClosing);
-			this.Load += new System.EventHandler(this.Form1_Load);
-			this.Shown += new System.EventHandler(this.Form1_Shown);
+			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.FormAppiMain_FormClosing);
+			this.Load += new System.EventHandler(this.FormAppiMain_Load);
+			this.Shown += new System.EventHandler(this.FormAppiMain_Shown);
 			this.ResumeLayout(false);
 			this.PerformLayout();
 

@@ -141,7 +141,7 @@ namespace CalmeVex
             this.noLauncher = noLauncher;
             if (bIsPreset)
             {
-                mainForm.SetFromStyleDirectLaunch();
+                mainForm.SetFormStyleDirectLaunch();
             }
 
             SearchDravanor();
@@ -585,7 +585,7 @@ namespace CalmeVex
                 if (selectIdx == -1)
                 {
                     mainForm.SetDescription(notice_lost_01, notice_lost_02, notice_lost_03, null);
-                    mainForm.SetFromStyleDirectLaunchEndFailure();
+                    mainForm.SetFormStyleDirectLaunchEndFailure();
                 }
             }
         }
@@ -668,7 +668,7 @@ namespace CalmeVex
                             {
                                 retValue = 3;
                                 mainForm.SetDescription(notice_busy_01, notice_busy_02, notice_busy_03, null);
-                                mainForm.SetFromStyleDirectLaunchEndFailure();
+                                mainForm.SetFormStyleDirectLaunchEndFailure();
                                 Console.WriteLine("[" + retString + "]起動失敗：忙しい");
                             }
                             else
@@ -691,7 +691,7 @@ namespace CalmeVex
             {
                 Console.WriteLine(e.Message);
                 mainForm.SetDescription(notice_tout_01, notice_tout_02, notice_tout_03, null);
-                mainForm.SetFromStyleDirectLaunchEndFailure();
+                mainForm.SetFormStyleDirectLaunchEndFailure();
             }
             // Closed whether the exchange ended or threw, so selectorPort is free for the next one.
             if (mysocket != null)
@@ -708,7 +708,7 @@ namespace CalmeVex
             if (iLoopCount == 3)
             {
                 mainForm.SetDescription(notice_tout_01, notice_tout_02, notice_tout_03, null);
-                mainForm.SetFromStyleDirectLaunchEndFailure();
+                mainForm.SetFormStyleDirectLaunchEndFailure();
             }
 
             Console.WriteLine("認証有無チェック. ret=" + retValue);
@@ -784,7 +784,7 @@ namespace CalmeVex
             {
                 Console.WriteLine(e.Message);
                 mainForm.SetDescription(notice_tout_01, notice_tout_02, notice_tout_03, null);
-                mainForm.SetFromStyleDirectLaunchEndFailure();
+                mainForm.SetFormStyleDirectLaunchEndFailure();
             }
             // Closed whether the exchange ended or threw, so selectorPort is free for the next one.
             if (mysocket != null)
@@ -799,7 +799,7 @@ namespace CalmeVex
             if (iLoopCount == 3)
             {
                 mainForm.SetDescription(notice_tout_01, notice_tout_02, notice_tout_03, null);
-                mainForm.SetFromStyleDirectLaunchEndFailure();
+                mainForm.SetFormStyleDirectLaunchEndFailure();
             }
 
             Console.WriteLine("認証チェック. ret=" + retValue);
@@ -865,7 +865,7 @@ namespace CalmeVex
             {
                 Console.WriteLine(e.Message);
                 mainForm.SetDescription(notice_tout_01, notice_tout_02, notice_tout_03, null);
-                mainForm.SetFromStyleDirectLaunchEndFailure();
+                mainForm.SetFormStyleDirectLaunchEndFailure();
             }
             // Closed whether the exchange ended or threw, so selectorPort is free for the next one.
             if (mysocket != null)
@@ -880,7 +880,7 @@ namespace CalmeVex
             if (iLoopCount == 3)
             {
                 mainForm.SetDescription(notice_tout_01, notice_tout_02, notice_tout_03, null);
-                mainForm.SetFromStyleDirectLaunchEndFailure();
+                mainForm.SetFormStyleDirectLaunchEndFailure();
             }
 
 
@@ -956,14 +956,14 @@ namespace CalmeVex
                             if (resultArray[1] == "LAUNCH" && resultArray[2] == "CTRP" && resultArray[0] == "ACK")
                             {
                                 mainForm.SetDescription(notice_olds_01, notice_olds_02, notice_olds_03, null);
-                                mainForm.SetFromStyleDirectLaunchEndFailure();
+                                mainForm.SetFormStyleDirectLaunchEndFailure();
                                 Console.WriteLine("[" + retString + "]起動失敗：古い");
                                 break;
                             }
                             if (resultArray[1] == "LAUNCH" && resultArray[2] == "CTRP" && resultArray[0] == "NAK")
                             {
                                 mainForm.SetDescription(notice_olds_01, notice_olds_02, notice_olds_03, null);
-                                mainForm.SetFromStyleDirectLaunchEndFailure();
+                                mainForm.SetFormStyleDirectLaunchEndFailure();
                                 Console.WriteLine("[" + retString + "]起動失敗：古い");
                                 break;
                             }
@@ -1002,21 +1002,21 @@ namespace CalmeVex
                                     if (resultArray[4] == "VERSION")
                                     {
                                         mainForm.SetDescription(notice_olds_01, notice_olds_02, notice_olds_03, null);
-                                        mainForm.SetFromStyleDirectLaunchEndFailure();
+                                        mainForm.SetFormStyleDirectLaunchEndFailure();
                                         Console.WriteLine("[" + retString + "]起動失敗：古い");
                                         break;
                                     }
                                     else if (resultArray[4] == "BUSY")
                                     {
                                         mainForm.SetDescription(notice_busy_01, notice_busy_02, notice_busy_03, null);
-                                        mainForm.SetFromStyleDirectLaunchEndFailure();
+                                        mainForm.SetFormStyleDirectLaunchEndFailure();
                                         Console.WriteLine("[" + retString + "]起動失敗：忙しい");
                                         break;
                                     }
                                     else
                                     {
                                         mainForm.SetDescription(notice_busy_01, notice_busy_02, notice_busy_03, null);
-                                        mainForm.SetFromStyleDirectLaunchEndFailure();
+                                        mainForm.SetFormStyleDirectLaunchEndFailure();
                                         Console.WriteLine("[" + retString + "]起動失敗：その他（とりあえず忙しいを表示）");
                                         break;
                                     }
@@ -1035,7 +1035,7 @@ namespace CalmeVex
             {
                 Console.WriteLine(e.Message);
                 mainForm.SetDescription(notice_tout_01, notice_tout_02, notice_tout_03, null);
-                mainForm.SetFromStyleDirectLaunchEndFailure();
+                mainForm.SetFormStyleDirectLaunchEndFailure();
             }
             // Closed whether the exchange ended or threw, so selectorPort is free for the next one.
             if (mysocket != null)
@@ -1050,7 +1050,7 @@ namespace CalmeVex
             if (iLoopCount == 3)
             {
                 mainForm.SetDescription(notice_tout_01, notice_tout_02, notice_tout_03, null);
-                mainForm.SetFromStyleDirectLaunchEndFailure();
+                mainForm.SetFormStyleDirectLaunchEndFailure();
             }
 
             return retValue;
@@ -1108,7 +1108,7 @@ namespace CalmeVex
             {
                 mainForm.SetDescription(notice_tout_01, notice_tout_02, notice_tout_03, null);
                 mainForm.SetErrorStatus();
-                mainForm.SetFromStyleDirectLaunchEndFailure();
+                mainForm.SetFormStyleDirectLaunchEndFailure();
             }
             if (u != null)
             {

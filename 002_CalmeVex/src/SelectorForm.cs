@@ -100,8 +100,8 @@ class SelectorListViewItem : ListViewItem
         private delegate void SetIconDelegate(int iconType);
         private delegate void SetDescriptionDelegate(string description, string errmsg, string errmsg2 = "", Bitmap icon = null);
         private delegate void SetErrorStatusDelegate();
-        private delegate void SetFromStyleDirectLaunchDelegate();
-        private delegate void SetFromStyleDirectLaunchEndFailureDelegate();        
+        private delegate void SetFormStyleDirectLaunchDelegate();
+        private delegate void SetFormStyleDirectLaunchEndFailureDelegate();        
         private delegate void RetrySelectorDelegate();
         private delegate void AddDravanorListDelegate(ArrayList dravanorList);
         public delegate int SearchForListViewDelegate(string serialNum, ref int index);
@@ -216,11 +216,11 @@ class SelectorListViewItem : ListViewItem
 			}
 		}
 
-		public void SetFromStyleDirectLaunch()
+		public void SetFormStyleDirectLaunch()
 		{
             if (this.InvokeRequired)
             {//別スレッドで動かしている可能性
-                this.Invoke(new SetFromStyleDirectLaunchDelegate(SetFromStyleDirectLaunch), new object[] { });
+                this.Invoke(new SetFormStyleDirectLaunchDelegate(SetFormStyleDirectLaunch), new object[] { });
                 return;
             }
 
@@ -242,11 +242,11 @@ class SelectorListViewItem : ListViewItem
 			this.Size = new Size ( 443, 126 );
 		}
 
-		public void SetFromStyleDirectLaunchEndFailure()
+		public void SetFormStyleDirectLaunchEndFailure()
 		{
             if (this.InvokeRequired)
             {//別スレッドで動かしている可能性
-                this.Invoke(new SetFromStyleDirectLaunchEndFailureDelegate(SetFromStyleDirectLaunchEndFailure), new object[] { });
+                this.Invoke(new SetFormStyleDirectLaunchEndFailureDelegate(SetFormStyleDirectLaunchEndFailure), new object[] { });
                 return;
             }
 
@@ -269,11 +269,11 @@ class SelectorListViewItem : ListViewItem
 		{
             if (mainClass.m_bAddressAlreadyInUse) {
                 SetDescription(mainClass.notice_addr_use_01, mainClass.notice_addr_use_02, mainClass.notice_addr_use_03);
-				SetFromStyleDirectLaunchEndFailure();
+				SetFormStyleDirectLaunchEndFailure();
             }
             else if (lvSelectTarget.Items.Count == 0) {
                 SetDescription(mainClass.notice_tout_01, mainClass.notice_tout_02, mainClass.notice_tout_03);
-                SetFromStyleDirectLaunchEndFailure();
+                SetFormStyleDirectLaunchEndFailure();
 			}
 		}
 
@@ -539,7 +539,7 @@ class SelectorListViewItem : ListViewItem
                 }
 
                 m_bEndFlag = false;
-                thrdKeepAlive = new Thread(new ThreadStart(callback_KeepAilve));
+                thrdKeepAlive = new Thread(new ThreadStart(callback_KeepAlive));
                 thrdKeepAlive.Start();
 
                 // 認証画面表示
@@ -628,7 +628,7 @@ class SelectorListViewItem : ListViewItem
                 this.Invoke(new RetrySelectorDelegate(RetrySelector), new object[] { });
                 return;
             }
-			SetFromStyleDirectLaunchEndFailure();
+			SetFormStyleDirectLaunchEndFailure();
 			EnableOKBtn();
 			lvSelectTarget.Enabled = true;
 			// Restores the font saved in OnListClick; requires that the row is still selected,
@@ -734,7 +734,7 @@ class SelectorListViewItem : ListViewItem
         }
 
         // KeepAliveスレッド
-        private void callback_KeepAilve()
+        private void callback_KeepAlive()
         {
 
             // TCP接続
@@ -766,7 +766,7 @@ class SelectorListViewItem : ListViewItem
                     } else {
                         // リトライオーバー時はエラー画面出力
                         SetDescription(mainClass.notice_lost_01, mainClass.notice_lost_02, mainClass.notice_lost_03);
-                        SetFromStyleDirectLaunchEndFailure();
+                        SetFormStyleDirectLaunchEndFailure();
                         return;
                     }
                 }
@@ -819,7 +819,7 @@ class SelectorListViewItem : ListViewItem
                     // 部品取り外し時などを考慮して、共通エラーダイアログを出力
                     Console.WriteLine(ex.Message);
                     SetDescription(mainClass.notice_lost_01, mainClass.notice_lost_02, mainClass.notice_lost_03);
-                    SetFromStyleDirectLaunchEndFailure();
+                    SetFormStyleDirectLaunchEndFailure();
                     break;
                 }
 
