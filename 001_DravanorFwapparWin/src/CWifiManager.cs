@@ -146,10 +146,8 @@ namespace DravanorFwapparWin
                     }
 
                     // 個別アクセスポイント情報を格納
-                    foreach (Wlan.WlanAvailableNetwork wlanAvailableNetwork in wlanInterface.GetAvailableNetworkList(Wlan.WlanGetAvailableNetworkFlags.IncludeAllAdhocProfiles))
+                    foreach (Wlan.WlanAvailableNetwork network in wlanInterface.GetAvailableNetworkList(Wlan.WlanGetAvailableNetworkFlags.IncludeAllAdhocProfiles))
                     {
-                        Wlan.WlanAvailableNetwork network = wlanAvailableNetwork;
-
                         string ssid = EncodingAscii(network.dot11Ssid.SSID);
                         // The indexer overwrites instead of throwing on a repeated SSID. The
                         // second pass, or a later interface, replaces any earlier entry with the
@@ -158,10 +156,8 @@ namespace DravanorFwapparWin
                     }
 
                     // 個別アクセスポイント情報を格納
-                    foreach (Wlan.WlanAvailableNetwork wlanAvailableNetwork in wlanInterface.GetAvailableNetworkList(Wlan.WlanGetAvailableNetworkFlags.IncludeAllManualHiddenProfiles))
+                    foreach (Wlan.WlanAvailableNetwork network in wlanInterface.GetAvailableNetworkList(Wlan.WlanGetAvailableNetworkFlags.IncludeAllManualHiddenProfiles))
                     {
-                        Wlan.WlanAvailableNetwork network = wlanAvailableNetwork;
-
                         string ssid = EncodingAscii(network.dot11Ssid.SSID);
                         m_lstWlanInfoList[ssid.TrimEnd(new char[] { '\0' })] = network;
                     }

@@ -115,11 +115,10 @@ namespace DravanorFwapparWin
                     fileData += "ssid=" + settingItem.SSID;
                     fileData += "\n";
 
-                    // This literal is the same text as CWifiManager.SECURITY_AUTO. In that case
-                    // the enc and grp values are supplied from outside. An empty Security omits
-                    // both lines. Any other label is mapped, for example "WPA2 / AES" gives
+                    // With CWifiManager.SECURITY_AUTO the enc and grp values are supplied from
+                    // outside. An empty Security omits both lines. Any other label is mapped, for example "WPA2 / AES" gives
                     // enc=wpa2 and grp=aes.
-                    if ("自動" == settingItem.Security)
+                    if (CWifiManager.SECURITY_AUTO == settingItem.Security)
                     {
                         fileData += "enc=" + settingItem.AutoEnc;
                         fileData += "\n";

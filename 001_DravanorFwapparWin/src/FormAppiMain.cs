@@ -232,7 +232,6 @@ namespace DravanorFwapparWin
 			// 返答受信
 			int nRead;
 			byte[] strDest = new byte[0];
-			byte[] strData;
 
 			netStrm.ReadTimeout = 10000;
 			try
@@ -266,8 +265,7 @@ namespace DravanorFwapparWin
 				System.Console.Write(e.Message);
 				WriteTraceLog("[ERR]AccessServerAPPI Read失敗[" + e.Message + "]");
 			}
-			strData = strDest;
-			string retResult = System.Text.Encoding.UTF8.GetString(strData);
+			string retResult = System.Text.Encoding.UTF8.GetString(strDest);
 
 			// Trailing NULs are removed first, then trailing newlines; "<list/>\n\0\0" becomes
 			// "<list/>".
@@ -317,7 +315,6 @@ namespace DravanorFwapparWin
 				doc.LoadXml(this.sContentsXML);
 				foreach (object obj1 in doc.GetElementsByTagName("error"))
 				{
-					XmlElement xe1 = (XmlElement)obj1;
 					Console.Write("<error>検出");
 					ret = -2;
 					return ret;
@@ -334,8 +331,8 @@ namespace DravanorFwapparWin
 					ett.strDesc = xe1.GetElementsByTagName("desc")[0].InnerText;
 					ett.strReldate = xe1.GetElementsByTagName("reldate")[0].InnerText;
 					// Only the exact, case-sensitive text "yes" counts as true.
-					ett.bNew = xe1.GetElementsByTagName("new")[0].InnerText == "yes" ? true : false;
-					ett.bReserved = xe1.GetElementsByTagName("reserved")[0].InnerText == "yes" ? true : false;
+					ett.bNew = xe1.GetElementsByTagName("new")[0].InnerText == "yes";
+					ett.bReserved = xe1.GetElementsByTagName("reserved")[0].InnerText == "yes";
 					this.arrApps.Add(ett);
 					// arrRsvd is appended to but not cleared in this method, so its indices match
 					// arrApps only while this runs once per form instance.
@@ -638,8 +635,8 @@ namespace DravanorFwapparWin
 						try
 						{
 							int elementsFetched = 0;
-							// A return of 1 (S_FALSE) means no more entries.
-							if (enumTravelLogEntry.Next(1, ref travelLogEntry, ref elementsFetched) == 1)
+							// S_FALSE means no more entries.
+							if (enumTravelLogEntry.Next(1, ref travelLogEntry, ref elementsFetched) == S_FALSE)
 							{
 								break;
 							}

@@ -606,9 +606,7 @@ namespace DravanorFwapparWin
                     // do操作でのバグ対策
                     RefreshProxySettings("");
 
-                    string targetURL = string.Empty;
-
-                    targetURL = string.Format("http://{0}/dravanor/?indi={1}&ver={2}", ((FormMain)this.Owner).targetIP, query, "3.5.0.903");
+                    string targetURL = string.Format("http://{0}/dravanor/?indi={1}&ver={2}", ((FormMain)this.Owner).targetIP, query, "3.5.0.903");
 
                     PageNavigate(targetURL);
                     System.Console.WriteLine("Navigate[http://{0}/dravanor/?indi={1}]", ((FormMain)this.Owner).targetIP, query);

@@ -357,9 +357,7 @@ namespace DravanorFwapparWin
                 }
             }
 
-            string targetURL = string.Empty;
-
-            targetURL = "/html/main_id2.html";
+            string targetURL = "/html/main_id2.html";
             
             // デフォルト
             PageNavigate(System.IO.Path.GetDirectoryName(
@@ -395,9 +393,7 @@ namespace DravanorFwapparWin
                 formRepair.ShowDialog();
             }
 
-            string targetURL = string.Empty;
-
-            targetURL = "/html/main_id2.html";
+            string targetURL = "/html/main_id2.html";
 
             // デフォルト
             PageNavigate(System.IO.Path.GetDirectoryName(

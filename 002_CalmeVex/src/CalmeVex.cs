@@ -632,7 +632,7 @@ namespace CalmeVex
                 mysocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
 
                 Byte[] sData = Encoding.UTF8.GetBytes(checkauthMsg);
-                IPEndPoint targetIDP = new IPEndPoint(IPAddress.Parse(dravanorIP), 50070);
+                IPEndPoint targetIDP = new IPEndPoint(IPAddress.Parse(dravanorIP), dravanorPort);
 
                 mysocket.Bind(useEP);
 
@@ -740,7 +740,7 @@ namespace CalmeVex
                 mysocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
 
                 Byte[] sData = Encoding.UTF8.GetBytes(authMsg + authCode);
-                IPEndPoint targetIDP = new IPEndPoint(IPAddress.Parse(dravanorIP), 50070);
+                IPEndPoint targetIDP = new IPEndPoint(IPAddress.Parse(dravanorIP), dravanorPort);
 
                 mysocket.Bind(useEP);
 
@@ -831,7 +831,7 @@ namespace CalmeVex
                 mysocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
 
                 Byte[] sData = Encoding.UTF8.GetBytes(cancelauthMsg);
-                IPEndPoint targetIDP = new IPEndPoint(IPAddress.Parse(dravanorIP), 50070);
+                IPEndPoint targetIDP = new IPEndPoint(IPAddress.Parse(dravanorIP), dravanorPort);
 
                 mysocket.Bind(useEP);
 
@@ -933,7 +933,7 @@ namespace CalmeVex
                 mysocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
 
                 Byte[] sData = Encoding.UTF8.GetBytes(launcherCmd);
-                IPEndPoint targetIDP = new IPEndPoint(IPAddress.Parse(dravanorIP), 50070);
+                IPEndPoint targetIDP = new IPEndPoint(IPAddress.Parse(dravanorIP), dravanorPort);
 
                 mysocket.Bind(useEP);
 

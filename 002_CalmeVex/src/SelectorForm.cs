@@ -386,9 +386,7 @@ class SelectorListViewItem : ListViewItem
 		{
             if (this.InvokeRequired)
             {//別スレッドで動かしている可能性
-                // Any parameterless delegate type will do for marshalling here since the target
-                // method takes no arguments.
-                this.Invoke(new EnableCancelDelegate(EnableOKBtn), new object[] { });
+                this.Invoke(new EnableOKDelegate(EnableOKBtn), new object[] { });
                 return;
             }
 			btnOK.Enabled = true;
@@ -401,7 +399,7 @@ class SelectorListViewItem : ListViewItem
 		{
             if (this.InvokeRequired)
             {//別スレッドで動かしている可能性
-                this.Invoke(new EnableCancelDelegate(EnableUsbBtn), new object[] { });
+                this.Invoke(new EnableUsbDelegate(EnableUsbBtn), new object[] { });
                 return;
             }
 			btnUsb.Enabled = true;
@@ -431,7 +429,7 @@ class SelectorListViewItem : ListViewItem
 				SelectorListViewItem listItem = new SelectorListViewItem() ;
 
 				listItem.ImageIndex = 0;
-				listItem.Text = dravanorItem.strDravanorName;;
+				listItem.Text = dravanorItem.strDravanorName;
 				listItem.SubItems.Add( dravanorItem.strHostname );
 				listItem.SubItems.Add( dravanorItem.strIP );
 				listItem.SubItems.Add( dravanorItem.strSerialNo );
@@ -803,7 +801,7 @@ class SelectorListViewItem : ListViewItem
                 // Frame is a 4-byte length header followed by the UTF-8 payload; the header counts
                 // itself, so "REQ ALIVE" (9 bytes) gives a first byte of 13 and three zero bytes.
                 // Convert.ToByte throws once the payload exceeds 251 bytes.
-                byte[] allBts = new byte[] {Convert.ToByte(sendBts.Length+4), Convert.ToByte(0), Convert.ToByte(0), Convert.ToByte(0)}.Concat(sendBts).ToArray();
+                byte[] allBts = new byte[] {Convert.ToByte(sendBts.Length+4), 0, 0, 0}.Concat(sendBts).ToArray();
 
                 // 送信処理
                 try {
@@ -831,14 +829,14 @@ class SelectorListViewItem : ListViewItem
                 netStrmlv.ReadTimeout = 10000;
                 dbts = new byte[1024];
                 try { 
-                    Array.Clear(dbts, 0, (int)(dbts).Length);
+                    Array.Clear(dbts, 0, dbts.Length);
                     if (netStrmlv == null) {
                         Console.WriteLine("[TRC]KeepAlive    Read前確認でnetStrmlv == null");
                         return;
                     }
                     // One read of at most 1024 bytes per cycle; sbts is recreated empty each pass,
                     // so only this cycle's reply is logged and nothing is carried between cycles.
-                    readBytes = netStrmlv.Read(dbts, 0, (int)(dbts).Length);
+                    readBytes = netStrmlv.Read(dbts, 0, dbts.Length);
                     readResidueLength = sbts.Length;
                     Array.Resize( ref sbts, sbts.Length + readBytes );
                     Array.Copy( dbts, 0, sbts, readResidueLength, readBytes );
