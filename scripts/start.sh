@@ -18,4 +18,4 @@ export ATOM_USB_STICKS="${ATOM_USB_STICKS:-/tmp/atom-usb1}"
 export MONO_IOMAP=all
 xvfb=""
 [ -n "$DISPLAY" ] || xvfb="xvfb-run -a"
-ip netns exec atom-pc stubs/usb/usb.sh $xvfb mono 001_DravanorFwapparWin/bin/Release/net48/DravanorFwapparWin.exe
+ip netns exec atom-pc stubs/usb/usb.sh $xvfb mono DravanorFwapparWin/bin/Release/net48/DravanorFwapparWin.exe
