@@ -116,8 +116,8 @@ namespace DravanorFwapparWin
                     fileData += "\n";
 
                     // With CWifiManager.SECURITY_AUTO the enc and grp values are supplied from
-                    // outside. An empty Security omits both lines. Any other label is mapped, for example "WPA2 / AES" gives
-                    // enc=wpa2 and grp=aes.
+                    // outside. An empty Security omits both lines. Any other label is mapped, for
+                    // example "WPA2 / AES" gives enc=wpa2 and grp=aes.
                     if (CWifiManager.SECURITY_AUTO == settingItem.Security)
                     {
                         fileData += "enc=" + settingItem.AutoEnc;
