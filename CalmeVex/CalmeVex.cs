@@ -311,6 +311,19 @@ namespace CalmeVex
             }
         }
 
+        // 交換に使ったソケットを閉じる（作られたものだけ）
+        private static void CloseExchange(Socket mysocket, UdpClient u)
+        {
+            if (mysocket != null)
+            {
+                mysocket.Close();
+            }
+            if (u != null)
+            {
+                u.Close();
+            }
+        }
+
         // インターフェイスをループさせる
         private void LoopInterface(NetworkInterface ni)
         {
@@ -694,14 +707,7 @@ namespace CalmeVex
                 mainForm.SetFormStyleDirectLaunchEndFailure();
             }
             // Closed whether the exchange ended or threw, so selectorPort is free for the next one.
-            if (mysocket != null)
-            {
-                mysocket.Close();
-            }
-            if (u != null)
-            {
-                u.Close();
-            }
+            CloseExchange(mysocket, u);
 
             // All three tries used up means no valid reply; the timeout notice is shown and -1 is
             // returned.
@@ -787,14 +793,7 @@ namespace CalmeVex
                 mainForm.SetFormStyleDirectLaunchEndFailure();
             }
             // Closed whether the exchange ended or threw, so selectorPort is free for the next one.
-            if (mysocket != null)
-            {
-                mysocket.Close();
-            }
-            if (u != null)
-            {
-                u.Close();
-            }
+            CloseExchange(mysocket, u);
 
             if (iLoopCount == 3)
             {
@@ -868,14 +867,7 @@ namespace CalmeVex
                 mainForm.SetFormStyleDirectLaunchEndFailure();
             }
             // Closed whether the exchange ended or threw, so selectorPort is free for the next one.
-            if (mysocket != null)
-            {
-                mysocket.Close();
-            }
-            if (u != null)
-            {
-                u.Close();
-            }
+            CloseExchange(mysocket, u);
 
             if (iLoopCount == 3)
             {
@@ -1038,14 +1030,7 @@ namespace CalmeVex
                 mainForm.SetFormStyleDirectLaunchEndFailure();
             }
             // Closed whether the exchange ended or threw, so selectorPort is free for the next one.
-            if (mysocket != null)
-            {
-                mysocket.Close();
-            }
-            if (u != null)
-            {
-                u.Close();
-            }
+            CloseExchange(mysocket, u);
 
             if (iLoopCount == 3)
             {
@@ -1110,10 +1095,7 @@ namespace CalmeVex
                 mainForm.SetErrorStatus();
                 mainForm.SetFormStyleDirectLaunchEndFailure();
             }
-            if (u != null)
-            {
-                u.Close();
-            }
+            CloseExchange(null, u);
         }
 
         // 起動応答
@@ -1155,10 +1137,7 @@ namespace CalmeVex
                 Console.WriteLine(e.Message);
             }
             // The ready acknowledge ends on a receive timeout; the port must be free for the next search.
-            if (u != null)
-            {
-                u.Close();
-            }
+            CloseExchange(null, u);
         }
 
 		/// <summary>
